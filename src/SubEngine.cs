@@ -191,28 +191,31 @@ namespace SubViewer
                 foreach (string s in strFilesSubtitle)
                 {
                     fileInfo = new FileInfo(s);
-                    file = fileInfo.FullName;
-                    if (extensions.Exists(s1 => s1.CompareTo(fileInfo.Extension.ToLower()) == 0))
+                    string candidate = fileInfo.FullName;
+                    extension = fileInfo.Extension.ToLower();
+                    if (extensions.Exists(s1 => s1.CompareTo(extension) == 0))
                     {
-                        // These checks test the video's extension, not the candidate's, so they
-                        // apply only when the video file itself is .txt or .sub.
                         if (extension == ".txt")
                         {
                             //microDVD
-                            if (!IsSubtitleMicroDVD(file))
+                            if (!IsSubtitleMicroDVD(candidate))
                             {
-                                file = null;
+                                candidate = null;
                             }
                         }
                         else if (extension == ".sub"
                                 && File.Exists(fileInfo.FullName.Substring(0, (fileInfo.FullName.Length - extension.Length)) + ".idx"))
                         {
-                            file = fileInfo.FullName.Substring(0, (fileInfo.FullName.Length - extension.Length)) + ".idx";
+                            candidate = fileInfo.FullName.Substring(0, (fileInfo.FullName.Length - extension.Length)) + ".idx";
                         }
                     }
                     else
                     {
-                        file = null;
+                        candidate = null;
+                    }
+                    if (candidate != null)
+                    {
+                        file = candidate;
                     }
                 }
             }
@@ -464,10 +467,6 @@ namespace SubViewer
                 }
             }
             subtitle.Sort((t1, t2) => t1.Start.CompareTo(t2.Start));
-
-            // Unlike the other loaders this replaces the collection; the constructor then adds the
-            // same subtitle again, so the collection holds it twice.
-            Subtitles = new Subtitles { subtitle };
             return subtitle;
         }
        
@@ -554,22 +553,24 @@ namespace SubViewer
             {
                 fileContent = sr.ReadToEnd();
             }
-            // Each "# alt:" header starts a language; lines are reread from the top until a
-            // different alt header appears, so only the first language collects entries reliably.
+            // Each "# alt:" header starts a language, whose entries run up to the next header.
             var regEx = new Regex("# alt: [\\w]*");
+            int language = 0;
             foreach (Match match in regEx.Matches(fileContent))
             {
                 var subtitle = new Subtitle(match.Value.Replace("# alt:", "").Trim());
+                language++;
+                int alt = 0;
                 using (var sr = new StreamReader(file, GetFileEncoding(file)))
                 {
                     while (sr.Peek() != -1)
                     {
                         string line = sr.ReadLine().Trim();
-                        if (line.IndexOf("# alt:") != -1 && line.IndexOf(match.Value) == -1)
+                        if (line.IndexOf("# alt:") != -1 && ++alt > language)
                         {
                             break;
                         }
-                        bool isTiming = IsTiming(line);
+                        bool isTiming = alt == language && IsTiming(line);
                         if (isTiming)
                         {
                             List<DateTime> lstTimming = ConvertTiming(line);
@@ -600,9 +601,8 @@ namespace SubViewer
                         List<DateTime> lstTimming = ConvertTiming(line);
                         if (lstTimming != null && lstTimming.Count == 2)
                         {
-                            // The text is the last comma field, so commas inside the dialogue cut
-                            // it short.
-                            string[] items = line.Split(',');
+                            // The text is the tenth comma field, commas and all.
+                            string[] items = line.Split(new[] { ',' }, 10);
                             string strLine = " ";
                             if (items.Length > 0)
                             {
@@ -612,7 +612,7 @@ namespace SubViewer
                                         {
                                             Start = lstTimming[0],
                                             Stop = lstTimming[1],
-                                            Sentence = (strLine.Remove(strLine.Length - 1, 1))
+                                            Sentence = strLine
                                         };
                             subtitle.Add(subItem);
                         }
@@ -648,7 +648,7 @@ namespace SubViewer
                                 strLine = items[items.Length - 1].Replace("\\n", "\n").Replace("|", "\n");
                             }
                             var subItem = new SubItem
-                                        { Start = lstTimming[0], Stop = lstTimming[1], Sentence = strLine.Remove(strLine.Length - 1, 1) };
+                                        { Start = lstTimming[0], Stop = lstTimming[1], Sentence = strLine };
                             subtitle.Add(subItem);
                         }
                     }
@@ -788,15 +788,17 @@ namespace SubViewer
                     {
                         string[] timeVal = match.Value.Split(':', ',', '.');
                         DateTime time = DateTime.MinValue;
-                        // Three fields are read as minutes, seconds and milliseconds; a two-digit
-                        // fraction is taken as that many milliseconds, so .50 becomes 50 ms.
+                        // Three fields are read as minutes, seconds and fraction; a two-digit
+                        // fraction is hundredths, so .50 becomes 500 ms, three digits are milliseconds.
+                        string fraction = timeVal[timeVal.Length - 1];
+                        int millisecond = Convert.ToInt32(fraction) * (fraction.Length == 2 ? 10 : 1);
                         if (timeVal.Length == 3)  // mm:ss.fff
                         {
-                            time = new DateTime(1, 1, 1, 0, Convert.ToInt32(timeVal[0]), Convert.ToInt32(timeVal[1]), Convert.ToInt32(timeVal[2]));
+                            time = new DateTime(1, 1, 1, 0, Convert.ToInt32(timeVal[0]), Convert.ToInt32(timeVal[1]), millisecond);
                         }
                         else if (timeVal.Length == 4)  // hh:mm:ss.fff
                         {
-                            time = new DateTime(1, 1, 1, Convert.ToInt32(timeVal[0]), Convert.ToInt32(timeVal[1]), Convert.ToInt32(timeVal[2]), Convert.ToInt32(timeVal[3]));
+                            time = new DateTime(1, 1, 1, Convert.ToInt32(timeVal[0]), Convert.ToInt32(timeVal[1]), Convert.ToInt32(timeVal[2]), millisecond);
                         }
                         if (lstTiming == null)
                         {

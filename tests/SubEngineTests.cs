@@ -29,7 +29,7 @@ namespace SubViewer.Tests
 
         private static DateTime At(double seconds)
         {
-            return new DateTime(TimeSpan.FromSeconds(seconds).Ticks);
+            return new DateTime((long)Math.Round(seconds * TimeSpan.TicksPerSecond));
         }
 
         #region Loading
@@ -37,7 +37,7 @@ namespace SubViewer.Tests
         [Fact]
         public void LoadsSubRip()
         {
-            Subtitle subtitle = new SubEngine(Write("a.srt", SubRip)).Subtitles[0];
+            Subtitle subtitle = Assert.Single(new SubEngine(Write("a.srt", SubRip)).Subtitles);
             Assert.Equal(SubEngine.KindOfSubtitle.SubRip, subtitle.KindOfSubtitle);
             Assert.Equal("[NOT SPECIFIED]", subtitle.Language);
             Assert.Equal(2, subtitle.Count);
@@ -60,6 +60,71 @@ namespace SubViewer.Tests
             Assert.Equal(At(2.5), subtitle[0].Stop);
             Assert.Equal("Hello SAMI", subtitle[0].Sentence);
             Assert.Equal("Two\nlines", subtitle[1].Sentence);
+        }
+
+        [Fact]
+        public void LoadsSubViewerWithHundredths()
+        {
+            Subtitle subtitle = Assert.Single(new SubEngine(Write("a.sub", "00:00:01.20,00:00:03.00\nHello[br]SubViewer\n\n")).Subtitles);
+            Assert.Equal(SubEngine.KindOfSubtitle.SubViewer, subtitle.KindOfSubtitle);
+            Assert.Equal(At(1.2), subtitle[0].Start);
+            Assert.Equal(At(3), subtitle[0].Stop);
+            Assert.Equal("Hello\nSubViewer", subtitle[0].Sentence);
+        }
+
+        [Fact]
+        public void LoadsMicroDVDWholeLines()
+        {
+            Subtitle subtitle = Assert.Single(new SubEngine(Write("a.sub", "{25}{75}Hello MicroDVD\n{100}{150}Two|lines\n")).Subtitles);
+            Assert.Equal(SubEngine.KindOfSubtitle.MicroDVD, subtitle.KindOfSubtitle);
+            Assert.Equal(At(1), subtitle[0].Start);
+            Assert.Equal(At(3), subtitle[0].Stop);
+            Assert.Equal("Hello MicroDVD", subtitle[0].Sentence);
+            Assert.Equal("Two\nlines", subtitle[1].Sentence);
+            Assert.Equal("Hello txt", new SubEngine(Write("a.txt", "{25}{75}Hello txt\n")).Subtitles[0][0].Sentence);
+        }
+
+        [Fact]
+        public void LoadsSubStationAlphaText()
+        {
+            Subtitle subtitle = Assert.Single(new SubEngine(Write("a.ssa", "[Events]\nFormat: Marked, Start, End, Style, Name, MarginL, MarginR, MarginV, Effect, Text\n" +
+                                                                          "Dialogue: Marked=0,0:00:05.50,0:00:07.00,Default,,0000,0000,0000,,Hello, world\n")).Subtitles);
+            Assert.Equal(SubEngine.KindOfSubtitle.SubStationAlpha, subtitle.KindOfSubtitle);
+            Assert.Equal(At(5.5), subtitle[0].Start);
+            Assert.Equal(At(7), subtitle[0].Stop);
+            Assert.Equal("Hello, world", subtitle[0].Sentence);
+        }
+
+        [Fact]
+        public void LoadsLyrics()
+        {
+            Subtitle subtitle = Assert.Single(new SubEngine(Write("a.lrc", "[ti:Song]\n[00:01.50]First line\n[00:04.00]Second line\n")).Subtitles);
+            Assert.Equal(SubEngine.KindOfSubtitle.Lyrics, subtitle.KindOfSubtitle);
+            Assert.Equal(2, subtitle.Count);
+            Assert.Equal(At(1.5), subtitle[0].Start);
+            Assert.Equal(At(3.9), subtitle[0].Stop);
+            Assert.Equal("First line", subtitle[0].Sentence);
+            Assert.Equal(At(6), subtitle[1].Stop);
+        }
+
+        [Fact]
+        public void LoadsEachVobSubLanguage()
+        {
+            string file = Write("v.idx", "# VobSub index file, v7 (do not modify this line!)\nid: en, index: 0\n# alt: English\n" +
+                                         "timestamp: 00:00:01:001, filepos: 000000000\ntimestamp: 00:00:05:500, filepos: 000001800\n" +
+                                         "id: fr, index: 1\n# alt: French\ntimestamp: 00:00:02:000, filepos: 000002000\n");
+            var engine = new SubEngine(file);
+            engine.LoadVobSub(file);
+            Assert.Equal(2, engine.Subtitles.Count);
+            Subtitle english = engine.Subtitles["English"];
+            Assert.Equal(2, english.Count);
+            Assert.Equal(At(1.001), english[0].Start);
+            Assert.Equal("000000000", english[0].BitmapPosition);
+            Assert.Equal(At(5.5), english[1].Start);
+            Assert.Equal("000001800", english[1].BitmapPosition);
+            SubItem french = Assert.Single(engine.Subtitles["French"]);
+            Assert.Equal(At(2), french.Start);
+            Assert.Equal("000002000", french.BitmapPosition);
         }
 
         [Fact]
@@ -97,6 +162,22 @@ namespace SubViewer.Tests
             Write("pair.sub", "");
             Assert.True(SubEngine.IsSubtitleVobSub(Path.Combine(_folder, "pair.idx")));
             Assert.Equal("*.srt;*.sub;*.smi;*.sami;*.ssa;*.txt;*.idx;*.lrc", SubEngine.GetSubtitleExtensions());
+        }
+
+        [Fact]
+        public void FindsTheSubtitleOfAVideo()
+        {
+            string movie = Write("movie.avi", "");
+            Write("movie.srt", SubRip);
+            Write("movie.txt", Notes);
+            Assert.Equal(Path.Combine(_folder, "movie.srt"), SubEngine.GetSubtitleFileName(movie));
+            string clip = Write("clip.avi", "");
+            Write("clip.txt", Notes);
+            Assert.Null(SubEngine.GetSubtitleFileName(clip));
+            string film = Write("film.avi", "");
+            Write("film.sub", "");
+            Write("film.idx", "");
+            Assert.Equal(Path.Combine(_folder, "film.idx"), SubEngine.GetSubtitleFileName(film));
         }
 
         #endregion
