@@ -135,7 +135,7 @@ namespace SubViewer
                     break;
                 case ".smi":
                 case ".sami":
-                    //samy
+                    //sami
                     _kindOfSubtitle = KindOfSubtitle.Sami;
                     break;
                 case ".idx":
@@ -242,9 +242,9 @@ namespace SubViewer
             var fileInfo = new FileInfo(fileName);
             // True only when both the .sub and the .idx of the same base name exist, whatever
             // extension the given file has.
-            string file = fileInfo.FullName.Substring(0, (fileInfo.FullName.Length - fileInfo.Extension.Length)) + ".sub";
-            string file2 = fileInfo.FullName.Substring(0, (fileInfo.FullName.Length - fileInfo.Extension.Length)) + ".idx";
-            if (File.Exists(file) && File.Exists(file2))
+            string subFile = fileInfo.FullName.Substring(0, (fileInfo.FullName.Length - fileInfo.Extension.Length)) + ".sub";
+            string idxFile = fileInfo.FullName.Substring(0, (fileInfo.FullName.Length - fileInfo.Extension.Length)) + ".idx";
+            if (File.Exists(subFile) && File.Exists(idxFile))
             {
                 return true;
             }
@@ -374,8 +374,8 @@ namespace SubViewer
                     bool isTiming = IsTiming(line);
                     if (isTiming)
                     {
-                        List<DateTime> lstTimming = ConvertTiming(line);
-                        if (lstTimming != null && lstTimming.Count == 1)
+                        List<DateTime> lstTiming = ConvertTiming(line);
+                        if (lstTiming != null && lstTiming.Count == 1)
                         {
                             // The text is whatever follows the last ']', so several time tags on
                             // one line keep only the final text, yet only lines giving exactly one
@@ -387,7 +387,7 @@ namespace SubViewer
                                 strLine = items[items.Length - 1].Replace("\\n", "\n").Replace("<br>", "\n").Replace("|", "\n");
                             }
 
-                            var subItem = new SubItem { Start = lstTimming[0], Stop = lstTimming[0], Sentence = strLine };
+                            var subItem = new SubItem { Start = lstTiming[0], Stop = lstTiming[0], Sentence = strLine };
                             subtitle.Add(subItem);
                         }
                     }
@@ -437,8 +437,8 @@ namespace SubViewer
                     bool isTiming = IsTiming(line);
                     if (isTiming)
                     {
-                        List<DateTime> lstTimming = ConvertTiming(line);
-                        if (lstTimming != null && lstTimming.Count == 2)
+                        List<DateTime> lstTiming = ConvertTiming(line);
+                        if (lstTiming != null && lstTiming.Count == 2)
                         {
                             var sb = new StringBuilder();
                             // Text runs until the first empty line or end of file; the trailing
@@ -456,8 +456,8 @@ namespace SubViewer
 
                             var subItem = new SubItem
                                         {
-                                            Start = lstTimming[0],
-                                            Stop = lstTimming[1],
+                                            Start = lstTiming[0],
+                                            Stop = lstTiming[1],
                                             Sentence = (sb.Remove(sb.Length - 1, 1)).ToString()
                                         };
 
@@ -573,12 +573,12 @@ namespace SubViewer
                         bool isTiming = alt == language && IsTiming(line);
                         if (isTiming)
                         {
-                            List<DateTime> lstTimming = ConvertTiming(line);
-                            if (lstTimming != null && lstTimming.Count == 1)
+                            List<DateTime> lstTiming = ConvertTiming(line);
+                            if (lstTiming != null && lstTiming.Count == 1)
                             {
                                 // The text after "filepos:" is kept as the bitmap position; no
                                 // Stop time is set for these items.
-                                var subItem = new SubItem { Start = lstTimming[0], BitmapPosition = line.Substring(line.IndexOf("filepos:") + "filepos:".Length).Trim() };
+                                var subItem = new SubItem { Start = lstTiming[0], BitmapPosition = line.Substring(line.IndexOf("filepos:") + "filepos:".Length).Trim() };
                                 subtitle.Add(subItem);
                             }
                         }
@@ -598,8 +598,8 @@ namespace SubViewer
                     bool isTiming = IsTiming(line);
                     if (isTiming)
                     {
-                        List<DateTime> lstTimming = ConvertTiming(line);
-                        if (lstTimming != null && lstTimming.Count == 2)
+                        List<DateTime> lstTiming = ConvertTiming(line);
+                        if (lstTiming != null && lstTiming.Count == 2)
                         {
                             // The text is the tenth comma field, commas and all.
                             string[] items = line.Split(new[] { ',' }, 10);
@@ -610,8 +610,8 @@ namespace SubViewer
                             }
                             var subItem = new SubItem
                                         {
-                                            Start = lstTimming[0],
-                                            Stop = lstTimming[1],
+                                            Start = lstTiming[0],
+                                            Stop = lstTiming[1],
                                             Sentence = strLine
                                         };
                             subtitle.Add(subItem);
@@ -637,8 +637,8 @@ namespace SubViewer
                     string line = sr.ReadLine().Trim();
                     if (IsTiming(line))
                     {
-                        List<DateTime> lstTimming = ConvertTiming(line, fps);
-                        if (lstTimming != null && lstTimming.Count == 2)
+                        List<DateTime> lstTiming = ConvertTiming(line, fps);
+                        if (lstTiming != null && lstTiming.Count == 2)
                         {
                             string[] items = line.Split('}');
                             string strLine = " ";
@@ -648,7 +648,7 @@ namespace SubViewer
                                 strLine = items[items.Length - 1].Replace("\\n", "\n").Replace("|", "\n");
                             }
                             var subItem = new SubItem
-                                        { Start = lstTimming[0], Stop = lstTimming[1], Sentence = strLine };
+                                        { Start = lstTiming[0], Stop = lstTiming[1], Sentence = strLine };
                             subtitle.Add(subItem);
                         }
                     }
@@ -698,16 +698,16 @@ namespace SubViewer
             return sub;
         }
 
-        private static DateTime CalculFrameRate(double originalFps, double ToFps, DateTime time)
+        private static DateTime CalculFrameRate(double originalFps, double toFps, DateTime time)
         {
-            double millisecond;
+            double seconds;
             TimeSpan ts = TimeSpan.FromTicks(time.Ticks);
-            millisecond = ts.TotalSeconds;
+            seconds = ts.TotalSeconds;
             // Seconds times original rate gives the frame count, which is then divided by the
             // target rate.
-            double r = millisecond * originalFps;
-            millisecond = r / ToFps;
-            return new DateTime(TimeSpan.FromSeconds(millisecond).Ticks);
+            double frames = seconds * originalFps;
+            seconds = frames / toFps;
+            return new DateTime(TimeSpan.FromSeconds(seconds).Ticks);
         }
         #endregion
 
