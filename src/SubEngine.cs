@@ -371,8 +371,7 @@ namespace SubViewer
                 while (sr.Peek() != -1)
                 {
                     string line = sr.ReadLine().Trim();
-                    bool isTiming = IsTiming(line);
-                    if (isTiming)
+                    if (IsTiming(line))
                     {
                         List<DateTime> lstTiming = ConvertTiming(line);
                         if (lstTiming != null && lstTiming.Count == 1)
@@ -395,13 +394,11 @@ namespace SubViewer
             }
             // Stop times are derived after reading: e.g. next marker at 00:10.500 gives stop
             // 00:10.400; a marker at or below 99 ms is used as is so the stop never goes negative.
-            int i;
             // Markers are not sorted first, so out-of-order lines can get a stop before their
             // start.
-            for (i = 0; i < subtitle.Count; i++)
+            for (int i = 0; i < subtitle.Count; i++)
             {
-                DateTime startTime = subtitle[i].Start;
-                DateTime stopTime = startTime;
+                DateTime stopTime;
 
                 // each line stops shortly before the next marker, the last one after two seconds
                 if (subtitle.Count - 1 > i)
@@ -434,8 +431,7 @@ namespace SubViewer
                 while (sr.Peek() != -1)
                 {
                     string line = sr.ReadLine().Trim();
-                    bool isTiming = IsTiming(line);
-                    if (isTiming)
+                    if (IsTiming(line))
                     {
                         List<DateTime> lstTiming = ConvertTiming(line);
                         if (lstTiming != null && lstTiming.Count == 2)
@@ -548,8 +544,8 @@ namespace SubViewer
         public void LoadVobSub(string file)
         {
             Subtitles = new Subtitles();
-            string fileContent = file;
-            using (var sr = new StreamReader(file, GetFileEncoding(fileContent)))
+            string fileContent;
+            using (var sr = new StreamReader(file, GetFileEncoding(file)))
             {
                 fileContent = sr.ReadToEnd();
             }
@@ -570,8 +566,7 @@ namespace SubViewer
                         {
                             break;
                         }
-                        bool isTiming = alt == language && IsTiming(line);
-                        if (isTiming)
+                        if (alt == language && IsTiming(line))
                         {
                             List<DateTime> lstTiming = ConvertTiming(line);
                             if (lstTiming != null && lstTiming.Count == 1)
@@ -595,8 +590,7 @@ namespace SubViewer
                 while (sr.Peek() != -1)
                 {
                     string line = sr.ReadLine().Trim();
-                    bool isTiming = IsTiming(line);
-                    if (isTiming)
+                    if (IsTiming(line))
                     {
                         List<DateTime> lstTiming = ConvertTiming(line);
                         if (lstTiming != null && lstTiming.Count == 2)

@@ -41,7 +41,7 @@ namespace SubViewer
                     return last.Stop;
                 }
                 else
-                    return new DateTime(1, 1, 1, 0, 0, 0);
+                    return DateTime.MinValue;
             }
         }
 
@@ -54,8 +54,8 @@ namespace SubViewer
                     SubItem last = this[Count - 1];
                     // Hours wraps at 24, so a last Stop past one day loses whole days; 01:02:03
                     // gives 3600+120+3 = 3723.
-                    int h = (int)TimeSpan.FromTicks(last.Stop.Ticks).Hours * 3600;
-                    int m = (int)TimeSpan.FromTicks(last.Stop.Ticks).Minutes * 60;
+                    int h = TimeSpan.FromTicks(last.Stop.Ticks).Hours * 3600;
+                    int m = TimeSpan.FromTicks(last.Stop.Ticks).Minutes * 60;
                     int s = TimeSpan.FromTicks(last.Stop.Ticks).Seconds;
                     return h + m + s;
                 }
